@@ -273,10 +273,10 @@ namespace JournalAnalyzer
                                 {
                                     currentWaypoint.StopTime = currentTime;
                                     (currentWaypoint as SettingData).CurrentValue = id;
-                                    // currentWaypoint is not cleared after being added, so a
-                                    // second transaction within the 6 lines overwrites the same
-                                    // object already in the list.
+                                    // Recorded once: cleared, so a second transaction within
+                                    // the 6 lines finds no pending setting.
                                     m_wayPoints.Add(currentWaypoint);
+                                    currentWaypoint = null;
                                 }
                                 else
                                 {
