@@ -110,11 +110,12 @@ public class AnalyzerTests
         var command = Assert.IsType<CommandData>(Assert.Single(analyzer.WayPoints));
         Assert.Equal("ID_OBJECTS_WALL", command.Id);
 
+        // With the journal gone, reading it would throw.
+        File.Delete(journal);
         analyzer.StartTime = At("11:00:00");
         analyzer.StopTime = At("09:30:00");
         analyzer.CaptureMetaData();
         Assert.Empty(analyzer.WayPoints);
-        File.Delete(journal);
     }
 
     [Fact]
