@@ -66,13 +66,11 @@ namespace JournalAnalyzer.Utils
                         //"Command" will return CommandRegex,CommandRegex0,CommandRegex1, etc
                         List<string> regexStrings = new List<string>();
                         // Keys are matched by prefix, so any appSettings key starting with a type
-                        // name joins that type, in the config file's key order.
+                        // name and "Regex" joins that type, in the config file's key order.
                         foreach (var key in settings.Settings.AllKeys)
                         {
-                            // "ModalDialog" is also a prefix of the ModalDialogStartDateTime and
-                            // ModalDialogStopDateTime keys, so those patterns are loaded into the
-                            // ModalDialog list as well.
-                            string patternStr = "^" + item;
+                            // "Regex" keeps ModalDialogStartDateTimeRegex0 out of ModalDialog.
+                            string patternStr = "^" + item + "Regex";
                             Regex keyRegex = new Regex(patternStr);
                             if (keyRegex.IsMatch(key))
                             {
