@@ -721,10 +721,6 @@ namespace JournalAnalyzer
 
     }
 
-    /// <summary>
-    /// m_name here is the constructor parameter, not the base class field; it is passed to
-    /// SettingData as the display name.
-    /// </summary>
     public class ControlSettingData : SettingData
     {
         string m_id;
@@ -740,7 +736,7 @@ namespace JournalAnalyzer
                 m_id = value;
             }
         }
-        public ControlSettingData(string id, string m_name, string newVal="") : base(m_name,newVal)
+        public ControlSettingData(string id, string name, string newVal="") : base(name,newVal)
         {
             m_id = id;
         }
