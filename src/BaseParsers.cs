@@ -27,8 +27,8 @@ namespace JournalAnalyzer
                 MatchCollection matchCollection = rgx.Matches(s);
                 if (matchCollection.Count == 1)
                 {
-                    Match result1 = matchCollection[0];
-                    GroupCollection groups = result1.Groups;
+                    Match match = matchCollection[0];
+                    GroupCollection groups = match.Groups;
                     // If the Time group fails DateTime.TryParse with the current culture, the
                     // remaining patterns are still tried.
                     if (DateTime.TryParse(groups["Time"].Value, out result))
